@@ -1,0 +1,79 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Configuration;
+using System.ServiceModel.Description;
+using System.ServiceModel.Security;
+
+using static Symenex.Coordinator.Client.CoordinatorClientDelegates;
+using Symenex.Coordinator.Client.CoordinatorService;
+
+namespace Symenex.Coordinator.Client
+{
+    public partial class CoordinatorClient : ICoordinatorServiceCallback, IDisposable
+    {
+        /// <summary>
+        /// The connection is opened lazily by the first Subscribe or SendCoordinatorEvent, so a new
+        /// instance always starts offline.
+        /// </summary>
+        public CoordinatorClient()
+        {
+            OnLine = false;
+        }
+
+        /// <summary>
+        /// Closes gracefully when possible and aborts otherwise, then drops the proxy so the next
+        /// call builds a fresh one.
+        /// </summary>
+        public void CloseCommunication()
+        {
+            if(_client != null)
+            {
+                try
+                {
+                    if (
+                        _client.State == CommunicationState.Opened ||
+                        _client.State == CommunicationState.Opening)
+                    {
+                        _client.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    // Close can throw on a broken channel; Abort tears it down without waiting for
+                    // the service.
+                    if (_client.State != CommunicationState.Faulted)
+                    {
+                        _client.Abort();
+                    }
+                }
+                // A faulted proxy is not disposed, because Dispose on a communication object tries
+                // Close and would throw again.
+                if (_client.State != CommunicationState.Faulted)
+                {
+                    (_client as IDisposable)?.Dispose();
+                }
+                _client = null;
+            }
+        }   
+
+        /// <summary>
+        /// Callback entry point invoked by the service through the InstanceContext; it only
+        /// forwards the data to CoordinatorCommunicate subscribers.
+        /// </summary>
+        public void PostCoordinatorEvent(ref CoordinatorData coordinatorData)
+        {
+            if(CoordinatorCommunicate != null)
+            {
+                CoordinatorCommunicate(this, coordinatorData);
+            }
+        }
+    }
+
+    public class CoordinatorClientDelegates
+    {
+        public delegate void StatusBoleanChangedEvent(object sender, bool e);
+        public delegate void CoordinatorCommunicationEvent(object sender, CoordinatorData e);
+
+    }
+}
