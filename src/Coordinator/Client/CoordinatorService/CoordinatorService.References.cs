@@ -128,6 +128,72 @@ namespace Symenex.Coordinator.Client.CoordinatorService {
         }
     }
 
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="Application", Namespace="http://schemas.datacontract.org/2004/07/Symenex.Coordinator.Library")]
+    [System.FlagsAttribute()]
+    public enum Application : int {
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        None = 0,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        All = 1,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        EE = 2,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Tools = 3,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Compare = 4,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Metadata = 5,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        IQ = 6,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        A01 = 7,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        A02 = 8,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        A03 = 9,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        A04 = 10,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        A05 = 11,
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="Operation", Namespace="http://schemas.datacontract.org/2004/07/Symenex.Coordinator.Library")]
+    [System.FlagsAttribute()]
+    public enum Operation : int {
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        None = 0,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Add = 1,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Get = 2,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Set = 3,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Update = 4,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Delete = 5,
+    }
+    
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="CoordinatorService.ICoordinatorService", CallbackContract=typeof(Symenex.Coordinator.Client.CoordinatorService.ICoordinatorServiceCallback))]
     public interface ICoordinatorService {
@@ -164,6 +230,26 @@ namespace Symenex.Coordinator.Client.CoordinatorService {
         void PostCoordinatorEvent(ref Symenex.Coordinator.Client.CoordinatorService.CoordinatorData coordinatorData);
     }
 
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="CoordinatorEvent", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
+    public partial class CoordinatorEventRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=0)]
+        public Symenex.Coordinator.Client.CoordinatorService.CoordinatorData coordinatorData;
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="CoordinatorEventResponse", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
+    public partial class CoordinatorEventResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=0)]
+        public Symenex.Coordinator.Client.CoordinatorService.CoordinatorData coordinatorData;
+    }
+    
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public interface ICoordinatorServiceChannel : Symenex.Coordinator.Client.CoordinatorService.ICoordinatorService, System.ServiceModel.IClientChannel {
     }
