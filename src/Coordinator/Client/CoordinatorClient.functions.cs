@@ -457,7 +457,7 @@ namespace Symenex.Coordinator.Client
             // collected.
             if (disposing)
             {
-                (_client as IDisposable)?.Dispose();
+                CloseCommunication();
             }
             // Informa que limpeza/finalização já fez.
             // Essa rotina não libera memória nem zera

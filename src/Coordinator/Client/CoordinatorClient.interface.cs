@@ -47,9 +47,9 @@ namespace Symenex.Coordinator.Client
                         _client.Abort();
                     }
                 }
-                // A faulted proxy is not disposed, because Dispose on a communication object tries
-                // Close and would throw again.
-                if (_client.State != CommunicationState.Faulted)
+                // A faulted or closed proxy is not disposed, because Dispose on a communication
+                // object tries Close and would throw again.
+                if (_client.State != CommunicationState.Faulted && _client.State != CommunicationState.Closed)
                 {
                     (_client as IDisposable)?.Dispose();
                 }
