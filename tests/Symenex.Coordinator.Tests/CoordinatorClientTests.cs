@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Remoting;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 
 using Symenex.Coordinator.Client;
 using Symenex.Coordinator.Client.CoordinatorService;
@@ -111,7 +109,7 @@ namespace Symenex.Coordinator.Tests
             Subscribed(listener, Application.IQ, Operation.Get);
             CoordinatorServiceClient faulted = Proxy(listener);
 
-            Fault(faulted.InnerChannel);
+            CoordinatorStandIn.Fault(faulted.InnerChannel);
 
             Assert.NotSame(faulted, Proxy(listener));
             Assert.True(listener.OnLine);
@@ -167,18 +165,6 @@ namespace Symenex.Coordinator.Tests
             {
                 File.WriteAllText(path, shipped);
             }
-        }
-
-        /// <summary>
-        /// Under Mono a channel whose server has gone stays Opened, so the tests fault the channel
-        /// themselves: it sits behind the proxy's InnerChannel, in the field "channel" of its real
-        /// proxy.
-        /// </summary>
-        internal static void Fault(IClientChannel innerChannel)
-        {
-            object realProxy = RemotingServices.GetRealProxy(innerChannel);
-            object channel = realProxy.GetType().GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(realProxy);
-            typeof(CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null);
         }
 
         private static CoordinatorServiceClient Proxy(CoordinatorClient client)

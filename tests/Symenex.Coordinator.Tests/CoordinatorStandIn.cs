@@ -2,6 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceProcess;
 
 using Xunit;
 
@@ -15,7 +20,19 @@ namespace Symenex.Coordinator.Tests
     {
         public static readonly string Executable = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CoordinatorService.exe");
 
+        private readonly string _services = Path.Combine(Path.GetTempPath(), "symenex-services-" + Process.GetCurrentProcess().Id);
         private Process _process;
+
+        /// <summary>
+        /// Makes the coordinator a known service whose command starts the stand-in, before the
+        /// first use of Symenex.Service.Coordinator's CoordinatorClient reads the service list.
+        /// </summary>
+        public CoordinatorStandIn()
+        {
+            Directory.CreateDirectory(_services);
+            File.WriteAllText(Path.Combine(_services, "Symenex Coordinator"), "exec mono \"" + Executable + "\"\n");
+            Environment.SetEnvironmentVariable(ServiceController.ServicesFolderVariable, _services);
+        }
 
         public void Start()
         {
@@ -45,6 +62,7 @@ namespace Symenex.Coordinator.Tests
         public void Dispose()
         {
             Stop();
+            Directory.Delete(_services, true);
         }
 
         /// <summary>
@@ -55,6 +73,18 @@ namespace Symenex.Coordinator.Tests
             T item;
             inbox.TryTake(out item, milliseconds);
             return item;
+        }
+
+        /// <summary>
+        /// Under Mono a channel whose server has gone stays Opened, so the tests fault the channel
+        /// themselves: it sits behind the proxy's InnerChannel, in the field "channel" of its real
+        /// proxy.
+        /// </summary>
+        public static void Fault(IClientChannel innerChannel)
+        {
+            object realProxy = RemotingServices.GetRealProxy(innerChannel);
+            object channel = realProxy.GetType().GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(realProxy);
+            typeof(CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null);
         }
     }
 

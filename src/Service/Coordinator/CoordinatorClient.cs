@@ -598,10 +598,9 @@ namespace Symenex.Service.Coordinator
         {
             if (_client != null)
             {
-                // Abort tears down the channel at once, so the Close that follows finds it already
-                // closed.
+                // Abort tears down the channel at once and leaves it closed. A Close after it would
+                // run the close again under Mono and wait out its timeout.
                 _client.Abort();
-                _client.Close();
             }
         }
 
