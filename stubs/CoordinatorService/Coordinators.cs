@@ -54,59 +54,29 @@ namespace CoordinatorService
         void PostCoordinatorEvent(ServiceData.CoordinatorData coordinatorData);
     }
 
-    [ServiceBehavior(ConcurrencyMode = ConcurrencyMode.Multiple)]
-    public class ClientCoordinator : IClientCoordinator
+    public class ClientCoordinator : Router<IClientCoordinatorCallback, ClientData.Application, ClientData.Operation>, IClientCoordinator
     {
-        private static readonly Router<IClientCoordinatorCallback, ClientData.Application, ClientData.Operation> Router =
-            new Router<IClientCoordinatorCallback, ClientData.Application, ClientData.Operation>(ClientData.Application.All);
+        public ClientCoordinator() : base(ClientData.Application.All)
+        {
+        }
 
         public void CoordinatorEvent(ref ClientData.CoordinatorData coordinatorData)
         {
             ClientData.CoordinatorData data = coordinatorData;
-            Router.Route(data.TargetApplication, data.TargetOperation, callback => callback.PostCoordinatorEvent(data));
-        }
-
-        public void Subscribe(ClientData.Application application, ClientData.Operation operation)
-        {
-            Router.Subscribe(application, operation);
-        }
-
-        public void Unsubscribe(ClientData.Application application, ClientData.Operation operation)
-        {
-            Router.Unsubscribe(application, operation);
-        }
-
-        public void UnsubscribeAll()
-        {
-            Router.UnsubscribeAll();
+            Route(data.TargetApplication, data.TargetOperation, callback => callback.PostCoordinatorEvent(data));
         }
     }
 
-    [ServiceBehavior(ConcurrencyMode = ConcurrencyMode.Multiple)]
-    public class ServiceCoordinator : IServiceCoordinator
+    public class ServiceCoordinator : Router<IServiceCoordinatorCallback, ServiceData.Application, ServiceData.Operation>, IServiceCoordinator
     {
-        private static readonly Router<IServiceCoordinatorCallback, ServiceData.Application, ServiceData.Operation> Router =
-            new Router<IServiceCoordinatorCallback, ServiceData.Application, ServiceData.Operation>(ServiceData.Application.All);
+        public ServiceCoordinator() : base(ServiceData.Application.All)
+        {
+        }
 
         public void CoordinatorEvent(ref ServiceData.CoordinatorData coordinatorData)
         {
             ServiceData.CoordinatorData data = coordinatorData;
-            Router.Route(data.TargetApplication, data.TargetOperation, callback => callback.PostCoordinatorEvent(data));
-        }
-
-        public void Subscribe(ServiceData.Application application, ServiceData.Operation operation)
-        {
-            Router.Subscribe(application, operation);
-        }
-
-        public void Unsubscribe(ServiceData.Application application, ServiceData.Operation operation)
-        {
-            Router.Unsubscribe(application, operation);
-        }
-
-        public void UnsubscribeAll()
-        {
-            Router.UnsubscribeAll();
+            Route(data.TargetApplication, data.TargetOperation, callback => callback.PostCoordinatorEvent(data));
         }
     }
 }

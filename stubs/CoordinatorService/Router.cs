@@ -6,11 +6,12 @@ using System.ServiceModel;
 namespace CoordinatorService
 {
     /// <summary>
-    /// The routing core of the coordinator stand-in, shared by both contracts: it records which
-    /// session subscribed to which (application, operation) pair and hands data to those sessions
-    /// through their callbacks.
+    /// The routing core of the coordinator stand-in, the base of the services of both contracts:
+    /// it records which session subscribed to which (application, operation) pair and hands data
+    /// to those sessions through their callbacks. Its state is shared by all sessions of a
+    /// contract.
     /// </summary>
-    public class Router<TCallback, TApplication, TOperation>
+    public abstract class Router<TCallback, TApplication, TOperation>
     {
         private class Subscription
         {
@@ -20,10 +21,10 @@ namespace CoordinatorService
             public TOperation Operation;
         }
 
-        private readonly List<Subscription> _subscriptions = new List<Subscription>();
+        private static readonly List<Subscription> Subscriptions = new List<Subscription>();
         private readonly TApplication _allApplications;
 
-        public Router(TApplication allApplications)
+        protected Router(TApplication allApplications)
         {
             _allApplications = allApplications;
         }
@@ -31,16 +32,16 @@ namespace CoordinatorService
         public void Subscribe(TApplication application, TOperation operation)
         {
             InstanceContext session = OperationContext.Current.InstanceContext;
-            lock (_subscriptions)
+            lock (Subscriptions)
             {
-                if (_subscriptions.Exists(s => s.Session == session) == false)
+                if (Subscriptions.Exists(s => s.Session == session) == false)
                 {
                     session.Closed += (sender, e) => RemoveSession(session);
                     session.Faulted += (sender, e) => RemoveSession(session);
                 }
-                if (_subscriptions.Exists(s => s.Session == session && Matches(s, application, operation)) == false)
+                if (Subscriptions.Exists(s => s.Session == session && Matches(s, application, operation)) == false)
                 {
-                    _subscriptions.Add(new Subscription
+                    Subscriptions.Add(new Subscription
                     {
                         Session = session,
                         Callback = OperationContext.Current.GetCallbackChannel<TCallback>(),
@@ -54,9 +55,9 @@ namespace CoordinatorService
         public void Unsubscribe(TApplication application, TOperation operation)
         {
             InstanceContext session = OperationContext.Current.InstanceContext;
-            lock (_subscriptions)
+            lock (Subscriptions)
             {
-                _subscriptions.RemoveAll(s => s.Session == session && Matches(s, application, operation));
+                Subscriptions.RemoveAll(s => s.Session == session && Matches(s, application, operation));
             }
         }
 
@@ -69,12 +70,12 @@ namespace CoordinatorService
         /// Posts to every session subscribed to the operation and to the application, or to all
         /// applications. A session whose callback fails loses its subscriptions.
         /// </summary>
-        public void Route(TApplication application, TOperation operation, Action<TCallback> post)
+        protected void Route(TApplication application, TOperation operation, Action<TCallback> post)
         {
             List<Subscription> targets;
-            lock (_subscriptions)
+            lock (Subscriptions)
             {
-                targets = _subscriptions.FindAll(s =>
+                targets = Subscriptions.FindAll(s =>
                     Matches(s, application, operation) || Matches(s, _allApplications, operation));
             }
             foreach (Subscription target in targets)
@@ -96,11 +97,11 @@ namespace CoordinatorService
                 EqualityComparer<TOperation>.Default.Equals(subscription.Operation, operation);
         }
 
-        private void RemoveSession(InstanceContext session)
+        private static void RemoveSession(InstanceContext session)
         {
-            lock (_subscriptions)
+            lock (Subscriptions)
             {
-                _subscriptions.RemoveAll(s => s.Session == session);
+                Subscriptions.RemoveAll(s => s.Session == session);
             }
         }
     }
