@@ -48,7 +48,8 @@ namespace Symenex.Coordinator.Client
                     }
                 }
                 // A faulted or closed proxy is not disposed, because Dispose on a communication
-                // object tries Close and would throw again.
+                // object tries Close, which throws on a faulted proxy and, under Mono, runs the
+                // close again on a closed one.
                 if (_client.State != CommunicationState.Faulted && _client.State != CommunicationState.Closed)
                 {
                     (_client as IDisposable)?.Dispose();
