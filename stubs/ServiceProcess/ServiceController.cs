@@ -105,6 +105,13 @@ namespace System.ServiceProcess
         }
     }
 
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message)
+        {
+        }
+    }
+
     public enum ServiceControllerStatus
     {
         Stopped = 1,

@@ -98,6 +98,12 @@ namespace Symenex.Coordinator.Tests
             Sync(listener);
             Send(sender, Application.A01, Operation.Delete);
             Assert.Null(CoordinatorStandIn.Next(inbox, 500));
+
+            // A later fault replays no pair that was unsubscribed.
+            CoordinatorStandIn.Fault(Proxy(listener).InnerChannel);
+            Sync(listener);
+            Send(sender, Application.A01, Operation.Delete);
+            Assert.Null(CoordinatorStandIn.Next(inbox, 500));
         }
 
         [Fact]
@@ -137,6 +143,19 @@ namespace Symenex.Coordinator.Tests
             Subscribed(listener, Application.Metadata, Operation.Update);
             Send(new CoordinatorClient(), Application.Metadata, Operation.Update);
             Assert.NotNull(CoordinatorStandIn.Next(inbox));
+
+            // With nothing to replay, a faulted proxy stays in place until both calls abort it.
+            CoordinatorClient sender = new CoordinatorClient();
+            Sync(sender);
+            proxy = Proxy(sender);
+            CoordinatorStandIn.Fault(proxy.InnerChannel);
+            sender.CloseCommunication();
+            Assert.Equal(CommunicationState.Closed, proxy.State);
+            Sync(sender);
+            proxy = Proxy(sender);
+            CoordinatorStandIn.Fault(proxy.InnerChannel);
+            sender.Dispose();
+            Assert.Equal(CommunicationState.Closed, proxy.State);
         }
 
         [Fact]

@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
 using System.ServiceModel;
+using System.ServiceProcess;
 
 using Symenex.Service.Coordinator;
 using Symenex.Service.Coordinator.CoordinatorService;
@@ -26,6 +29,19 @@ namespace Symenex.Coordinator.Tests
             _standIn.Stop();
             BlockingCollection<CoordinatorData> inbox = new BlockingCollection<CoordinatorData>();
             CoordinatorClient client = Listener(inbox);
+
+            // A service that does not reach Running in time leaves the client offline.
+            string service = Path.Combine(Environment.GetEnvironmentVariable(ServiceController.ServicesFolderVariable), CoordinatorClient.COORDINATOR_SERVICE_NAME);
+            string command = File.ReadAllText(service);
+            File.WriteAllText(service, "exec sleep 15\n");
+            try
+            {
+                Assert.False(client.Subscribe(Application.EE, Operation.Add));
+            }
+            finally
+            {
+                File.WriteAllText(service, command);
+            }
 
             Assert.True(client.Subscribe(Application.EE, Operation.Add));
             Send(client, Application.EE, Operation.Add);
@@ -113,6 +129,12 @@ namespace Symenex.Coordinator.Tests
             Assert.Null(CoordinatorStandIn.Next(inbox, 500));
 
             Assert.True(listener.UnsubscribeAll());
+            Sync(listener);
+            Send(sender, Application.A02, Operation.Delete);
+            Assert.Null(CoordinatorStandIn.Next(inbox, 500));
+
+            // A later fault replays no pair that was unsubscribed.
+            CoordinatorStandIn.Fault(Proxy(listener).InnerChannel);
             Sync(listener);
             Send(sender, Application.A02, Operation.Delete);
             Assert.Null(CoordinatorStandIn.Next(inbox, 500));

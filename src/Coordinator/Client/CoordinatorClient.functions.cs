@@ -220,7 +220,7 @@ namespace Symenex.Coordinator.Client
 
             endPointBinding = string.Empty;
             endPointBindingConfiguration = string.Empty;
-            return new Uri(string.Empty);
+            return new Uri(string.Empty, UriKind.Relative);
         }
 
         private BehaviorsSection GetBehaviorsSection(ServiceModelSectionGroup serviceModel)
@@ -356,8 +356,8 @@ namespace Symenex.Coordinator.Client
             return onLine;
         }
         /// <summary>
-        /// The subscription history is left unchanged here, so a later fault still replays the
-        /// earlier subscriptions.
+        /// The subscription history is cleared only after the service accepted the call, so a
+        /// later fault replays none of the earlier subscriptions.
         /// </summary>
         public bool UnsubscribeAll()
         {
@@ -381,6 +381,11 @@ namespace Symenex.Coordinator.Client
                 {
                     CoordinatorServiceStateChanged(this, onLine);
                 }
+            }
+
+            if (onLine)
+            {
+                _dictionarySubscribeHistory.Clear();
             }
 
             return onLine;

@@ -37,19 +37,20 @@ namespace Symenex.Coordinator.Client
                     {
                         _client.Close();
                     }
+                    else if (_client.State == CommunicationState.Faulted)
+                    {
+                        _client.Abort();
+                    }
                 }
                 catch (Exception)
                 {
                     // Close can throw on a broken channel; Abort tears it down without waiting for
                     // the service.
-                    if (_client.State != CommunicationState.Faulted)
-                    {
-                        _client.Abort();
-                    }
+                    _client.Abort();
                 }
                 // A faulted or closed proxy is not disposed, because Dispose on a communication
                 // object tries Close, which throws on a faulted proxy and, under Mono, runs the
-                // close again on a closed one.
+                // close again on a closed one. A proxy aborted above is closed, so it is skipped too.
                 if (_client.State != CommunicationState.Faulted && _client.State != CommunicationState.Closed)
                 {
                     (_client as IDisposable)?.Dispose();

@@ -67,8 +67,8 @@ namespace Symenex.Service.Coordinator
                 try
                 {
                     // ServiceController throws InvalidOperationException when the service cannot
-                    // be queried or started, and that case is reported as offline. A timeout from
-                    // WaitForStatus is a different exception type and is not caught here.
+                    // be queried or started, and WaitForStatus throws its TimeoutException when the
+                    // service does not reach Running in time. Both cases are reported as offline.
                     using (ServiceController sc = new ServiceController(COORDINATOR_SERVICE_NAME))
                     {
                         // Only a Stopped service is started. A service in StartPending or another
@@ -85,6 +85,10 @@ namespace Symenex.Service.Coordinator
                     GetClientObject(ref client);
                 }
                 catch (InvalidOperationException)
+                {
+                    return false;
+                }
+                catch (System.ServiceProcess.TimeoutException)
                 {
                     return false;
                 }
@@ -319,7 +323,7 @@ namespace Symenex.Service.Coordinator
             endPointBindingConfiguration = string.Empty;
             // This returns an empty relative Uri rather than null, which ResolveBinding checks
             // through OriginalString.
-            return new Uri(string.Empty);
+            return new Uri(string.Empty, UriKind.Relative);
         }
 
 		/// <param name="serviceModel">
@@ -397,7 +401,7 @@ namespace Symenex.Service.Coordinator
         /// <summary>
         /// Holds the subscriptions that succeeded, keyed by application and then by operation, with
         /// the operation also stored as the value. It is replayed after a fault and trimmed only by
-        /// a successful Unsubscribe.
+        /// a successful Unsubscribe or UnsubscribeAll.
         /// </summary>
         private Dictionary<Application, Dictionary<Operation, Operation>> _dictionarySubscribeHistory = new Dictionary<Application, Dictionary<Operation, Operation>>();
 
@@ -529,7 +533,8 @@ namespace Symenex.Service.Coordinator
 		/// </returns>
 		public bool UnsubscribeAll()
         {
-            // This never reconnects, and it does not clear the subscription history.
+            // This never reconnects. It clears the subscription history only when the call
+            // succeeds.
             bool online = OnLine;
             if (online)
             {
@@ -548,6 +553,8 @@ namespace Symenex.Service.Coordinator
                 OnLine = online;
                 if (CoordinatorServiceStateChanged != null) CoordinatorServiceStateChanged(this, online);
             }
+
+            if (online) _dictionarySubscribeHistory.Clear();
 
             return online;
         }
