@@ -50,7 +50,8 @@ namespace Symenex.Coordinator.Client
                 }
                 // A faulted or closed proxy is not disposed, because Dispose on a communication
                 // object tries Close, which throws on a faulted proxy and, under Mono, runs the
-                // close again on a closed one. A proxy aborted above is closed, so it is skipped too.
+                // close again on a closed one. A proxy aborted above is closed, so it is skipped
+                // too.
                 if (_client.State != CommunicationState.Faulted && _client.State != CommunicationState.Closed)
                 {
                     (_client as IDisposable)?.Dispose();
