@@ -71,7 +71,7 @@ namespace Symenex.Coordinator.Client
                         {
                             // This instance is the callback target, so service calls arrive in
                             // PostCoordinatorEvent.
-                            client = new CoordinatorServiceClient(new System.ServiceModel.InstanceContext(this) , binding, endpointAddress);
+                            client = new CoordinatorServiceClient(new InstanceContext(this), binding, endpointAddress);
                             ServiceModelSectionGroup serviceModel = GetServiceModel(path);
                             BehaviorsSection section = GetBehaviorsSection(serviceModel);
 
@@ -171,21 +171,21 @@ namespace Symenex.Coordinator.Client
             BindingsSection bindingsSection = GetBindingsSection(serviceModel);
             ClientSection clientSection = GetClientSection(serviceModel);
 
-            Uri endPointAddress = GetEndpointAddressUri(clientSection, out string endPointBinding, out string endPointBindingConfiguration);
-            if (string.IsNullOrEmpty(endPointAddress.OriginalString) == false)
+            Uri endPointUri = GetEndpointAddressUri(clientSection, out string endPointBinding, out string endPointBindingConfiguration);
+            if (string.IsNullOrEmpty(endPointUri.OriginalString) == false)
             {
                 foreach (BindingCollectionElement collection in bindingsSection.BindingCollections)
                 {
                     if (collection.ConfiguredBindings.Count > 0 && string.Compare(collection.BindingName, endPointBinding, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        IBindingConfigurationElement configuratonElement = collection.ConfiguredBindings[0];
-                        if (string.IsNullOrEmpty(endPointBindingConfiguration) == false && string.Compare(configuratonElement.Name, endPointBindingConfiguration, StringComparison.OrdinalIgnoreCase) != 0)
+                        IBindingConfigurationElement configurationElement = collection.ConfiguredBindings[0];
+                        if (string.IsNullOrEmpty(endPointBindingConfiguration) == false && string.Compare(configurationElement.Name, endPointBindingConfiguration, StringComparison.OrdinalIgnoreCase) != 0)
                         {
                             foreach (IBindingConfigurationElement tempConfigurationElement in collection.ConfiguredBindings)
                             {
                                 if (string.Compare(tempConfigurationElement.Name, endPointBindingConfiguration, StringComparison.OrdinalIgnoreCase) == 0)
                                 {
-                                    configuratonElement = tempConfigurationElement;
+                                    configurationElement = tempConfigurationElement;
                                     break;
                                 }
                             }
@@ -193,10 +193,10 @@ namespace Symenex.Coordinator.Client
                         // The binding type comes from the config collection and its settings are
                         // applied from the element, as if WCF had read the endpoint itself.
                         Binding binding = (Binding)Activator.CreateInstance(collection.BindingType);
-                        binding.Name = configuratonElement.Name;
-                        configuratonElement.ApplyConfiguration(binding);
+                        binding.Name = configurationElement.Name;
+                        configurationElement.ApplyConfiguration(binding);
 
-                        endpointAddress = new EndpointAddress(endPointAddress);
+                        endpointAddress = new EndpointAddress(endPointUri);
                         return binding;
                     }
                 }
