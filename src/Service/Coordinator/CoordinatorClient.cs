@@ -75,11 +75,10 @@ namespace Symenex.Service.Coordinator
                         // transitional state is not waited on, so the retry below may still fail.
                         if (sc.Status == ServiceControllerStatus.Stopped)
                         {
-                            TimeSpan timeSpan = TimeSpan.FromMilliseconds(SERVICE_START_TIMEOUT);
                             sc.Start();
                             // Blocks the caller for up to SERVICE_START_TIMEOUT (10000 ms, so 10
                             // seconds) while the service comes up.
-                            sc.WaitForStatus(ServiceControllerStatus.Running, timeSpan);
+                            sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(SERVICE_START_TIMEOUT));
                         }
                     }
                     GetClientObject(ref client);
@@ -450,9 +449,8 @@ namespace Symenex.Service.Coordinator
 		/// </returns>
 		public bool Subscribe(Application application, Operation operation)
         {
-            bool online = false;
             // attempt to open connection
-            online = OpenConnection(ref _client);
+            bool online = OpenConnection(ref _client);
             // check the open connection attempt above and if a subscription exists proceed
             if (online)
             {
