@@ -30,7 +30,7 @@ namespace Symenex.Coordinator.Tests
         public CoordinatorStandIn()
         {
             Directory.CreateDirectory(_services);
-            File.WriteAllText(Path.Combine(_services, "Symenex Coordinator"), "exec mono \"" + Executable + "\"\n");
+            File.WriteAllText(Path.Combine(_services, Symenex.Service.Coordinator.CoordinatorClient.COORDINATOR_SERVICE_NAME), "exec mono \"" + Executable + "\"\n");
             Environment.SetEnvironmentVariable(ServiceController.ServicesFolderVariable, _services);
         }
 
